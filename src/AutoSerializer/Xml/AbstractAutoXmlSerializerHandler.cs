@@ -238,13 +238,13 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			// Set the classname if the appropriate serialization Mode requires it.
 			if (options.Mode != SerializationMode.None)
 			{
-				if (options.Mode == SerializationMode.FullMetadata || expectedType == null || expectedType.IsInterface || expectedType.IsAbstract || !expectedType.Equals(valueType))
+				if (options.Mode == SerializationMode.Verbose || expectedType == null || expectedType.IsInterface || expectedType.IsAbstract || !expectedType.Equals(valueType))
 				{
 					SetMetadataClassName(node, valueType);
 				}
 			}
 			// Set the serializer full name if the appropriate serialization Mode requires it.
-			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.FullMetadata)
+			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.Verbose)
 			{
 				SetMetadataHandler(node);
 			}

@@ -107,6 +107,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
   /// This allows us to have <see cref="XmlNode">XmlNodes</see> and <see cref="XmlReader">XmlReaders</see>
   /// handled identically in <see cref="IAutoXmlSerializerHandler.Deserialize"/>, effectively supporting
   /// both input mechanisms simultaneously, and more importantly, transparently.
+  /// Provides the necessary abstractions to deserialize into something.
+  /// Thought is, it could support deserializing a pulled up isstore control as well
   /// </summary>
   public interface IXmlSourceProvider
   {

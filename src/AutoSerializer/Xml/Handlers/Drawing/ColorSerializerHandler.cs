@@ -51,7 +51,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Drawing
 
 
 			int i = 0;
-			if (s.Int_TryParse(out i))
+			if (MyExtensions.Int_TryParse(s, out i))
 			{
 				return Color.FromArgb(i);
 			}
