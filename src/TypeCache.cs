@@ -77,7 +77,7 @@ namespace Com.SellaTo.Utils
             //Add any aliases if they're not already present
             if (alias != null && !typeNames.Aliases.Contains(alias))
             {
-              typeNames.Aliases.Add(alias);
+              typeNames.AddAlias(alias);
             }
           }
         }

@@ -18,6 +18,11 @@ namespace Com.SellaTo.Utils
 			get { return myAliases.AsReadOnly(); }
 		}
 
+		public void AddAlias(string alias)
+		{
+			myAliases.Add(alias);
+		}
+
 		/// <param name="asmQualifiedName"></param>
 		/// <param name="aliases">All aliases that should point to this type. This will 
 		/// most commonly be just one: the assemblyqualifiedname of the Type.</param>

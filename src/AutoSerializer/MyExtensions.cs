@@ -21,6 +21,21 @@ namespace Com.SellaTo.Utils.AutoSerializer
 			}
 		}
 
+		public static bool Uint_TryParse(string str, out uint result)
+		{
+			try
+			{
+				uint val = uint.Parse(str);
+				result = val;
+				return true;
+			}
+			catch
+			{
+				result = 0;
+				return false;
+			}
+		}
+
 		public static bool Short_TryParse(string str, out short result)
 		{
 			try
@@ -56,6 +71,21 @@ namespace Com.SellaTo.Utils.AutoSerializer
 			try
 			{
 				long val = long.Parse(str);
+				result = val;
+				return true;
+			}
+			catch
+			{
+				result = 0L;
+				return false;
+			}
+		}
+
+		public static bool Ulong_TryParse(string str, out ulong result)
+		{
+			try
+			{
+				ulong val = ulong.Parse(str);
 				result = val;
 				return true;
 			}

@@ -39,7 +39,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
 
             if (value == null) return node;
 
-            // Queue and Stack enumerate in dequeue and pop order, so a Stack comes out top first.
+            // Queue and Stack enumerate in dequeue and pop order, so a Stack comes out top first;
+            // Deserialize turns it back.
             IEnumerator it = ((IEnumerable)value).GetEnumerator();
             while (it.MoveNext())
             {
@@ -89,6 +90,9 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
                 // Add deserialized item...
                 mi.Invoke(o, new object[] { itemHandler.Deserialize(elementType, xml, options) });
             }
+
+            // The items came top first, so pushing them turned the Stack over; a Stack built from it pushes them back.
+            if (type == typeof(Stack)) o = new Stack((Stack)o);
 
             return o;
         }

@@ -37,7 +37,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
         return result;
       }
 
-      Type elemType = expectedType.GetElementType();
+      Type elemType = realType.GetElementType();
 
       IAutoXmlSerializerHandler elemHandler = AutoXmlSerializer.GetBestSerializerHandler(elemType);
 

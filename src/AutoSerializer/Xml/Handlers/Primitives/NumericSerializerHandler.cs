@@ -84,6 +84,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
         MyExtensions.Int_TryParse(s, out result);
         return result;
       }
+      else if (type == typeof(UInt32))
+      {
+        UInt32 result;
+        MyExtensions.Uint_TryParse(s, out result);
+        return result;
+      }
       else if (type == typeof(Int16))
       {
         Int16 result;
@@ -100,6 +106,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
       {
         Int64 result;
         MyExtensions.Long_TryParse(s, out result);
+        return result;
+      }
+      else if (type == typeof(UInt64))
+      {
+        UInt64 result;
+        MyExtensions.Ulong_TryParse(s, out result);
         return result;
       }
       else if (type == typeof(Char))
