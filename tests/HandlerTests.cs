@@ -16,6 +16,16 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 		public object Value { get; set; }
 	}
 
+	public class Typed
+	{
+		public int? Some { get; set; }
+		public int? None { get; set; }
+		public byte[] Bytes { get; set; }
+		public Animal Pet { get; set; }
+		public List<Animal> Animals { get; set; }
+		public Dictionary<Shade, Animal> ByShade { get; set; }
+	}
+
 	public class HandlerTests
 	{
 		private static XmlDocument Doc(string xml)
@@ -132,6 +142,33 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 			string held = AutoXmlSerializer.Serialize(new Holder { Value = value }).OuterXml;
 			AssertSame(value, ((Holder)AutoXmlSerializer.Deserialize(held)).Value);
 			AssertSame(value, ((Holder)AutoXmlSerializer.DeserializeStreaming(held)).Value);
+		}
+
+		[Fact]
+		public void TypedPropertiesKeepNullsNullablesAndSubclasses()
+		{
+			Typed typed = new Typed { Some = 5, Bytes = new byte[] { 0, 1, 254, 255 }, Pet = new Dog { Name = "rex", Tricks = 2 } };
+			typed.Animals = new List<Animal> { new Animal { Name = "cat" }, null, new Dog { Name = "fido", Tricks = 1 } };
+			typed.ByShade = new Dictionary<Shade, Animal> { { Shade.Dark, new Dog { Tricks = 4 } }, { Shade.Light, null } };
+
+			XmlDocument xd = AutoXmlSerializer.Serialize(typed);
+			Assert.Equal("5", xd.DocumentElement["Some"].InnerText);
+			Assert.Equal("True", xd.DocumentElement["None"].GetAttribute("isNull"));
+			Assert.Equal("AAH+/w==", xd.DocumentElement["Bytes"].InnerText);
+
+			foreach (Typed back in new[] { (Typed)AutoXmlSerializer.Deserialize(xd), (Typed)AutoXmlSerializer.DeserializeStreaming(xd.OuterXml) })
+			{
+				Assert.Equal(5, back.Some);
+				Assert.Null(back.None);
+				Assert.Equal(typed.Bytes, back.Bytes);
+				Assert.Equal(2, ((Dog)back.Pet).Tricks);
+				Assert.Equal("cat", back.Animals[0].Name);
+				Assert.IsType<Animal>(back.Animals[0]);
+				Assert.Null(back.Animals[1]);
+				Assert.Equal(1, ((Dog)back.Animals[2]).Tricks);
+				Assert.Equal(4, ((Dog)back.ByShade[Shade.Dark]).Tricks);
+				Assert.Null(back.ByShade[Shade.Light]);
+			}
 		}
 	}
 }

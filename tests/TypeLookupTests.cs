@@ -22,6 +22,16 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 			Assert.Equal(typeof(int), AutoXmlSerializer.GetTypeFromClassnameAuto("System.Int32"));
 			Assert.Equal(typeof(int), AutoXmlSerializer.GetTypeFromClassnameAuto("System.Int32, mscorlib"));
 			Assert.Equal(typeof(List<int>), AutoXmlSerializer.GetTypeFromClassnameAuto("System.Collections.Generic.List`1[[System.Int32, mscorlib]]"));
+			Assert.Throws<Exception>(() => AutoXmlSerializer.GetTypeFromClassnameAuto("No.Such.Class, No.Such.Assembly"));
+		}
+
+		[Fact]
+		public void ARemappedClassnameReadsAsItsNewClass()
+		{
+			AutoXmlSerializer.RemapClassname("Old.Names.Aliased", typeof(Aliased).FullName + ", " + typeof(Aliased).Assembly.GetName().Name);
+
+			Assert.Equal(typeof(Aliased), AutoXmlSerializer.GetTypeFromClassnameAuto("Old.Names.Aliased, Old.Assembly"));
+			Assert.IsType<Aliased>(AutoXmlSerializer.Deserialize("<Aliased className=\"Old.Names.Aliased, Old.Assembly\" />"));
 		}
 	}
 }
