@@ -91,7 +91,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
                 mi.Invoke(o, new object[] { itemHandler.Deserialize(elementType, xml, options) });
             }
 
-            // The items came top first, so pushing them turned the Stack over; a Stack built from it pushes them back.
+            // The items came top first, so pushing them turned the Stack over; a Stack built
+            // from it pushes them back.
             if (type == typeof(Stack)) o = new Stack((Stack)o);
 
             return o;
