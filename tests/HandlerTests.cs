@@ -84,6 +84,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 				new object[] { new Queue<string>(new string[] { "first", "second" }) },
 				new object[] { genericStack },
 				new object[] { dictionary },
+				new object[] { new KeyValuePair<string, int>("k", 3) },
 				new object[] { Color.FromArgb(10, 20, 30, 40) },
 				new object[] { new Rectangle(1, 2, 3, 4) },
 				new object[] { new FileInfo("/tmp/some file.txt") },

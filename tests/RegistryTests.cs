@@ -5,6 +5,7 @@ using Com.SellaTo.Utils.AutoSerializer.Xml;
 using Com.SellaTo.Utils.AutoSerializer.Xml.Handlers;
 using Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections;
 using Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic;
+using Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom;
 using Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives;
 using Xunit;
 
@@ -54,6 +55,21 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 			}
 			Assert.IsType<StringSerializerHandler>(AutoXmlSerializer.GetBestSerializerHandler(typeof(string)));
 			Assert.Equal("quiet", Shout("quiet"));
+		}
+
+		[Fact]
+		public void AHandlerFoundAtStartUpIsMadeTheDefaultByItsType()
+		{
+			try
+			{
+				AutoXmlSerializer.AddSerializerHandler(typeof(UniversalSortableDateTimePatternSerializerHandler), true);
+				Holder holder = new Holder { Value = new DateTime(2022, 1, 1, 10, 0, 0) };
+				Assert.Equal("2022-01-01 10:00:00Z", AutoXmlSerializer.Serialize(holder).DocumentElement["Value"].InnerText);
+			}
+			finally
+			{
+				AutoXmlSerializer.ResetSerializerHandlers();
+			}
 		}
 
 		[Fact]

@@ -248,6 +248,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml {
                 throw new ArgumentException(string.Format("Class \"{0}\" is not a serializer handler", handlerType.AssemblyQualifiedName), "handlerType");
             }
             if (mySerializersByClassname.ContainsKey(handlerType.AssemblyQualifiedName)) {
+                AddSerializerHandler(mySerializersByClassname[handlerType.AssemblyQualifiedName], setAsDefaultForHandledTypes);
                 return mySerializersByClassname[handlerType.AssemblyQualifiedName];
             }
 

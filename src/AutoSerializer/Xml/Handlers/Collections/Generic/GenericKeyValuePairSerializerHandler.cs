@@ -43,8 +43,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
             if (!type.IsGenericType) return node;
 
             // Serialize the key and value...
-            Type expectedK = expectedType.GetGenericArguments()[0];
-            Type expectedV = expectedType.GetGenericArguments()[1];
+            Type expectedK = type.GetGenericArguments()[0];
+            Type expectedV = type.GetGenericArguments()[1];
 
             // At this point we have the expected types of the key and value of the pair...
             // Convert to the most specialized handler...
