@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Com.SellaTo.Utils.AutoSerializer.Xml;
@@ -47,6 +49,33 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 		public string First { get; set; }
 		[AutoSerializeAsXmlAttribute("same")]
 		public string Second { get; set; }
+	}
+
+	public class Renamed
+	{
+		[AutoSerializeAsXmlElement("When")]
+		[AutoSerializeForceHandler(typeof(DateSerializerHandler))]
+		public DateTime Day { get; set; }
+		[AutoSerializeAsXmlElement("Sz")]
+		[AutoSerializeAsXmlChildElementAttribute("v")]
+		public int Size { get; set; }
+	}
+
+	public class Maps
+	{
+		[AutoSerializeForceHandler(typeof(GenericDictionaryStringStringSerializerHandler))]
+		public Dictionary<string, string> Map { get; set; }
+		[AutoSerializeForceHandler(typeof(GenericDictionaryStringAnyObjectSerializerHandler))]
+		public Dictionary<string, object> Bag { get; set; }
+	}
+
+	public class SmallNumbers
+	{
+		public SmallNumbers(sbyte small, decimal exact)
+		{
+		}
+
+		public sbyte Small { get; set; }
 	}
 
 	public class NoDefaultConstructor
@@ -115,6 +144,60 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 		}
 
 		[Fact]
+		public void RenamedElementsKeepTheirForcedHandlerAndChildAttribute()
+		{
+			string xml = AutoXmlSerializer.Serialize(new Renamed { Day = new DateTime(2020, 2, 29), Size = 3 }).OuterXml;
+
+			Renamed back = (Renamed)AutoXmlSerializer.Deserialize(xml);
+
+			Assert.Equal(new DateTime(2020, 2, 29), back.Day);
+			Assert.Equal(3, back.Size);
+		}
+
+		[Fact]
+		public void DateHandlersWriteInvariantUtcAndReadAnEmptyNullableAsNull()
+		{
+			DateSerializerHandler date = new DateSerializerHandler();
+			UniversalSortableDateTimePatternSerializerHandler stamp = new UniversalSortableDateTimePatternSerializerHandler();
+			Assert.Null(date.Deserialize(typeof(DateTime?), "", DeserializationOptions.Default));
+			Assert.Null(stamp.Deserialize(typeof(DateTime?), "", DeserializationOptions.Default));
+
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+				Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+				TimeZoneInfo.ClearCachedData();
+				DateTime local = new DateTime(2021, 3, 4, 5, 6, 7, DateTimeKind.Local);
+
+				Assert.Equal("2020-02-29", date.Serialize(new DateTime(2020, 2, 29)));
+				Assert.Equal(local.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "Z", stamp.Serialize(local));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
+		[Fact]
+		public void DictionaryHandlersKeepKeysThatAreNoXmlNamesAndNullValues()
+		{
+			Maps maps = new Maps();
+			maps.Map = new Dictionary<string, string> { { "two words", "x" }, { "1st", "y" } };
+			maps.Bag = new Dictionary<string, object> { { "two words", 1 }, { "none", null } };
+			string xml = AutoXmlSerializer.Serialize(maps).OuterXml;
+
+			foreach (Maps back in new[] { (Maps)AutoXmlSerializer.Deserialize(xml), (Maps)AutoXmlSerializer.DeserializeStreaming(xml) })
+			{
+				Assert.Equal(maps.Map, back.Map);
+				Assert.Equal(maps.Bag, back.Bag);
+			}
+		}
+
+		[Fact]
 		public void IgnoredPropertiesAreNotReadFromXml()
 		{
 			string xml = string.Format("<Decorated className=\"{0}\" Id=\"1\"><Secret>s</Secret><Scratch>x</Scratch></Decorated>", typeof(Decorated).AssemblyQualifiedName);
@@ -144,6 +227,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 
 			Assert.Equal(4, back.Count);
 			Assert.Equal("four", back.Name);
+
+			xml = AutoXmlSerializer.Serialize(new SmallNumbers(0, 0) { Small = -5 }).OuterXml;
+			SmallNumbers small = (SmallNumbers)AutoXmlSerializer.Deserialize(xml);
+			Assert.Equal(-5, small.Small);
 		}
 	}
 }

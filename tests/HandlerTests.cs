@@ -170,6 +170,9 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 				Assert.Equal(4, ((Dog)back.ByShade[Shade.Dark]).Tricks);
 				Assert.Null(back.ByShade[Shade.Light]);
 			}
+
+			XmlNode some = AutoXmlSerializer.GetBestSerializerHandler(typeof(int?)).Serialize(new XmlDocument(), "Some", null, typeof(int?), 5, SerializationOptions.Default);
+			Assert.Equal("5", some.InnerText);
 		}
 	}
 }

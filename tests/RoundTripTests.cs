@@ -72,6 +72,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 			string xml = "<?xml version=\"1.0\"?><!-- comment -->\n" + AutoXmlSerializer.Serialize(Ada()).OuterXml;
 
 			AssertAda((Person)AutoXmlSerializer.DeserializeStreaming(xml));
+
+			Person empty = (Person)AutoXmlSerializer.DeserializeStreaming(string.Format("<Person className=\"{0}\"><Name /><Age>36</Age></Person>", typeof(Person).AssemblyQualifiedName));
+			Assert.Null(empty.Name);
+			Assert.Equal(36, empty.Age);
 		}
 
 		[Fact]

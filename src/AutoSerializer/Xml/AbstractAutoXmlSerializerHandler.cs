@@ -190,11 +190,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 				{
 					return true;
 				}
-				if (attrib.NullValue != null)
+				if (attrib.NullValue != null && attrib.NullValue.Equals(value))
 				{
-					return attrib.NullValue.Equals(value);
+					return true;
 				}
-				return attrib.NullValue == value;
 			}
 			if (property.GetCustomAttributes(typeof(XmlIgnoreAttribute), true).Length > 0 || property.GetCustomAttributes(typeof(AutoSerializeIgnoreAttribute), true).Length > 0)
 			{

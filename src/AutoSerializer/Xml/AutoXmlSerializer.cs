@@ -61,7 +61,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml {
             try {
                 foreach (Type type in asm.GetTypes()) {
                     if (type.IsClass && !type.IsAbstract && !type.IsInterface && typeof(IAutoXmlSerializerHandler).IsAssignableFrom(type)) {
-                        AddSerializerHandler(type);
+                        try {
+                            AddSerializerHandler(type);
+                        } catch(Exception) {
+                        }
                     }
                 }
             } catch(Exception) {
@@ -433,6 +436,9 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml {
         /// <param name="options">Options on how to serialize</param>
         /// <returns>Serialization result</returns>
         public static XmlDocument Serialize(object o, SerializationOptions options) {
+            if (o == null) {
+                return new XmlDocument();
+            }
             string xmlNameStr = o.GetType().Name;
             // Replace `, [, ], \ and space characters with _
             xmlNameStr = xmlNameStr.Replace("`", "_");

@@ -290,7 +290,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
           {
             myTextContent = null;
           }
-          if (myXmlSource.Read())
+          else if (myXmlSource.Read())
           {
             if (myXmlSource.NodeType == XmlNodeType.Text)
             {

@@ -443,7 +443,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
 						{
 							IAutoXmlSerializerHandler serializer = 
 								AutoXmlSerializer.GetBestSerializerHandler(child,
-								(forceSerializers.ContainsKey(name)) ? forceSerializers[name] : null, propSourceType);
+								(forceSerializers.ContainsKey(pi.Name)) ? forceSerializers[pi.Name] : null, propSourceType);
 
 							if (serializer == null)
 							{
@@ -468,15 +468,15 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
 							}
 
 
-							if (!childsAttributeProperties.ContainsKey(name) ||
-							    !child.Attributes.ContainsKey(childsAttributeProperties[name]))
+							if (!childsAttributeProperties.ContainsKey(pi.Name) ||
+							    !child.Attributes.ContainsKey(childsAttributeProperties[pi.Name]))
 							{
 								propvalue = serializer.Deserialize(propSourceType, child, options);
 							}
 							else
 							{
 								propvalue = serializer.Deserialize(propSourceType, 
-									child.Attributes[childsAttributeProperties[name]], options);
+									child.Attributes[childsAttributeProperties[pi.Name]], options);
 							}
 						}
 
@@ -579,7 +579,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers
 							(parameters[i].ParameterType == typeof(double)) ||
 							(parameters[i].ParameterType == typeof(decimal)))
 						{
-							defaults[i] = (byte)0;
+							defaults[i] = Convert.ChangeType(0, parameters[i].ParameterType);
 						}
 						else if (parameters[i].ParameterType == typeof(char))
 						{

@@ -24,7 +24,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 
 		public override string Serialize(object value)
 		{
-			return ((DateTime)value).ToString(DATE_FORMAT);
+			return ((DateTime)value).ToString(DATE_FORMAT, CultureInfo.InvariantCulture);
 		}
 
 		public override object Deserialize(Type type, string s, DeserializationOptions options)
@@ -48,7 +48,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 
 			if (string.IsNullOrEmpty(s))
 			{
-				if (typeof(Nullable).IsAssignableFrom(type))
+				if (Nullable.GetUnderlyingType(type) != null)
 				{ // for Nullable types, a null string means actually null
 					return null;
 				}

@@ -54,13 +54,14 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
                 object valObj = kvpValProp.GetValue(kvpObj, null);
                 if (valObj == null)
                 {
-                    XmlNode objNode = ownerDocument.CreateElement(key);
+                    XmlNode objNode = ownerDocument.CreateElement(XmlConvert.EncodeLocalName(key));
+                    SetMetadata(objNode, null, null, valObj, options);
                     node.AppendChild(objNode);
                 }
                 else
                 {
                     IAutoXmlSerializerHandler valHandler = AutoXmlSerializer.GetBestSerializerHandler(valObj);
-                    XmlNode objNode = valHandler.Serialize(ownerDocument, key, null, null, valObj, options);
+                    XmlNode objNode = valHandler.Serialize(ownerDocument, XmlConvert.EncodeLocalName(key), null, null, valObj, options);
                     node.AppendChild(objNode);
                 }
             }
@@ -84,7 +85,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
             object val;
             foreach (IXmlSourceProvider child in xmlSource.GetChildren())
             {
-                key = child.ElementName;
+                key = XmlConvert.DecodeName(child.ElementName);
                 val = null;
                 Type subType = AbstractAutoXmlSerializerHandler.GetTypeFromClassname(child);
                 if (subType != null)
@@ -92,6 +93,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
                     IAutoXmlSerializerHandler subhandler = AutoXmlSerializer.GetBestSerializerHandler(child, null, null);
                     val = subhandler.Deserialize(subType, child, options);
                     miAdd.Invoke(obj, new object[] { key, val });
+                }
+                else if (child.IsNull == true)
+                {
+                    miAdd.Invoke(obj, new object[] { key, null });
                 }
             }
             return obj;

@@ -35,7 +35,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 
       foreach (KeyValuePair<string, string> kvp in ((System.Collections.IEnumerable) value))
       {
-        XmlNode elemNode = ownerDocument.CreateElement(kvp.Key);
+        XmlNode elemNode = ownerDocument.CreateElement(XmlConvert.EncodeLocalName(kvp.Key));
         elemNode.InnerText = kvp.Value;
         result.AppendChild(elemNode);
       }
@@ -57,7 +57,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
       MethodInfo addMethod = realType.GetMethod("Add");
       foreach (IXmlSourceProvider elemChild in xmlSource.GetChildren())
       {
-        string key = elemChild.ElementName;
+        string key = XmlConvert.DecodeName(elemChild.ElementName);
         string val = elemChild.TextContent;
         addMethod.Invoke(result, new object[] { key, val });
       }

@@ -26,7 +26,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
 		
 		public override string Serialize(object value)
 		{
-			return ((DateTime)value).ToString(CultureInfo.InvariantCulture.DateTimeFormat.UniversalSortableDateTimePattern);
+			DateTime d = (DateTime)value;
+			if (d.Kind == DateTimeKind.Local)
+			{
+				d = d.ToUniversalTime();
+			}
+			return d.ToString(CultureInfo.InvariantCulture.DateTimeFormat.UniversalSortableDateTimePattern, CultureInfo.InvariantCulture);
 		}
 
         public override object Deserialize(Type type, string s, DeserializationOptions options)
@@ -45,7 +50,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
             }
 			if (string.IsNullOrEmpty(s))
 			{
-				if (typeof(System.Nullable).IsAssignableFrom(type))
+				if (Nullable.GetUnderlyingType(type) != null)
 				{
 					return null;
 				}

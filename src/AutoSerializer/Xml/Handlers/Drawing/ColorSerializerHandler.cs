@@ -42,7 +42,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Drawing
 
 			if (string.IsNullOrEmpty(s))
 			{
-				if (typeof(Nullable).IsAssignableFrom(type))
+				if (Nullable.GetUnderlyingType(type) != null)
 				{ // for Nullable types, a null string means actually null
 					return null;
 				}

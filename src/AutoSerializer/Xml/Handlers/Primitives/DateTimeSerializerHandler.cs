@@ -40,7 +40,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
     public override string Serialize(object value)
     {
       if (value == null) { return null; }
-      return ((DateTime)value).Ticks.ToString();
+      return ((DateTime)value).ToBinary().ToString();
     }
 
     public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
@@ -70,7 +70,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
       long ticks = 0;
       if (MyExtensions.Long_TryParse(s, out ticks))
       {
-        return new DateTime(ticks);
+        return DateTime.FromBinary(ticks);
       }
 
       return DateTime.MinValue;

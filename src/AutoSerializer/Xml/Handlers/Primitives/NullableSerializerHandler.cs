@@ -29,7 +29,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 			}
 
 			Type valueType = value.GetType();
-			Type underlying = Nullable.GetUnderlyingType(value != null ? value.GetType() : expectedType);
+			Type underlying = valueType;
 			IAutoXmlSerializerHandler underlyingSerializer =
 				AutoXmlSerializer.GetBestSerializerHandler(underlying);
 			if (underlyingSerializer == null)
