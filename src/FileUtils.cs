@@ -19,7 +19,7 @@ namespace Com.SellaTo.Utils
 		{
 			FileStream fs;
 			fs = new FileStream(path, fileMode);
-			BinaryReader br = new BinaryReader(fs);
+			BinaryWriter bw = new BinaryWriter(fs);
 				
 			try
 			{
@@ -32,7 +32,7 @@ namespace Com.SellaTo.Utils
 			}
 			finally
 			{
-				br.Close();
+				bw.Close();
 				fs.Close();
 			}
 		}
@@ -76,7 +76,7 @@ namespace Com.SellaTo.Utils
 		{
 			string returnStr = null;
 
-			FileStream targetFile = new FileStream(filename, FileMode.Open);
+			FileStream targetFile = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			StreamReader sr = new StreamReader(targetFile);
 			returnStr = sr.ReadToEnd();
 			sr.Close();
@@ -160,7 +160,7 @@ namespace Com.SellaTo.Utils
 			{
 				++i;
 				tempSubdirName = safeSubdirName;
-				if ((tempSubdirName.Length + i.ToString().Length) > subdirNameLength)
+				if ((subdirNameLength != -1) && ((tempSubdirName.Length + i.ToString().Length) > subdirNameLength))
 				{
 					tempSubdirName = tempSubdirName.Substring(0, subdirNameLength - i.ToString().Length);
 				}
@@ -236,7 +236,7 @@ namespace Com.SellaTo.Utils
 		public static DirectoryInfo CreateOrGetSafeSubdirectory(DirectoryInfo root,
 			string subdirname, int subdirNameLength)
 		{
-			DirectoryInfo[] existingDirs = root.GetDirectories(subdirname);
+			DirectoryInfo[] existingDirs = root.GetDirectories(GetSafeFilename(subdirname, subdirNameLength));
 			if (existingDirs.Length > 0)
 			{
 				return existingDirs[0];
@@ -255,7 +255,9 @@ namespace Com.SellaTo.Utils
 		/// <returns></returns>
 		public static string GetRelativePath(DirectoryInfo root, string path)
 		{
-			if (path.StartsWith(root.FullName))
+			if (path.StartsWith(root.FullName) && ((path.Length == root.FullName.Length) ||
+				(path[root.FullName.Length] == System.IO.Path.DirectorySeparatorChar) ||
+				root.FullName.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())))
 			{
 				{
 					int pos = root.FullName.Length;

@@ -145,7 +145,7 @@ namespace Com.SellaTo.Utils
                 object value2 = dict2[key];
 
                 // Perform equality check...
-                if (!value1.Equals(value2))
+                if (!object.Equals(value1, value2))
                 {
                     return false;
                 }
@@ -188,7 +188,7 @@ namespace Com.SellaTo.Utils
                 V value2 = dict2[key];
 
                 // Perform equality check...
-                if (!value1.Equals(value2))
+                if (!object.Equals(value1, value2))
                 {
                     return false;
                 }

@@ -92,6 +92,17 @@ namespace Com.SellaTo.Utils
         internal static void _hc(object obj, ref int hc, ref int idx)
         {
             int hc1 = obj != null ? obj.GetHashCode() : idx;
+            if (obj is IList)
+            {
+                // lists are equal by their items (see _myequals), so hash the items
+                int lhc = 1;
+                int lidx = 2;
+                foreach (object item in (IList)obj)
+                {
+                    _hc(item, ref lhc, ref lidx);
+                }
+                hc1 = lhc;
+            }
             if (hc == 1)
             {
                 hc = hc1 != 0 ? hc1 : idx;

@@ -20,6 +20,8 @@ namespace Com.SellaTo.Utils
         /// </summary>
         private StringUtils() { }
 
+        private static Random s_Random = new Random();
+
         /// <summary>
         /// Converts an IList to a string
         /// </summary>
@@ -42,8 +44,7 @@ namespace Com.SellaTo.Utils
                 {
                     sb.Append(", ");
                 }
-                // A null element throws here, since ToString is called on it directly.
-                sb.Append(list[i].ToString());
+                sb.Append(list[i] == null ? "null" : list[i].ToString());
             }
 
             sb.Append(']');
@@ -74,9 +75,8 @@ namespace Com.SellaTo.Utils
                     sb.Append(", ");
                 }
                 i++;
-                // A null value throws here; keys are printed in the dictionary's own enumeration
-                // order.
-                sb.Append(string.Format("{0}={1}", de.Key.ToString(), de.Value.ToString()));
+                // Keys are printed in the dictionary's own enumeration order.
+                sb.Append(string.Format("{0}={1}", de.Key.ToString(), de.Value == null ? "null" : de.Value.ToString()));
             }
 
             sb.Append(']');
@@ -103,13 +103,15 @@ namespace Com.SellaTo.Utils
         public static string RandomString(string charlist, int length)
         {
             StringBuilder sb = new StringBuilder(length);
-            // A new Random per call is seeded from the clock, so calls made in quick succession
-            // can return the same string.
-            Random rand = new Random();
-            for (int i = 0; i < length; i++)
+            // One Random for all calls: a new one per call is seeded from the clock, so calls made
+            // in quick succession would return the same string.
+            lock (s_Random)
             {
-                // Next(n) returns 0 to n-1, so every index is in range; an empty charlist throws.
-                sb.Append(charlist[rand.Next(charlist.Length)].ToString());
+                for (int i = 0; i < length; i++)
+                {
+                    // Next(n) returns 0 to n-1, so every index is in range; an empty charlist throws.
+                    sb.Append(charlist[s_Random.Next(charlist.Length)].ToString());
+                }
             }
             return sb.ToString();
         }
@@ -376,8 +378,8 @@ namespace Com.SellaTo.Utils
             {
                 list.Add(i);
                 // Skips past the whole match, so occurrences never overlap: "aa" in "aaaa" gives 0
-                // and 2, not 0, 1 and 2.
-                i += searchText.Length;
+                // and 2, not 0, 1 and 2. An empty searchText moves on one character.
+                i += Math.Max(searchText.Length, 1);
                 // Stops once the search position reaches the end of the text, before IndexOf is
                 // called there again.
                 if (i >= wholeText.Length) break;
@@ -523,16 +525,16 @@ namespace Com.SellaTo.Utils
                         break;
 
                     case STRING_VALIDATION.POSITIVE_INTEGER:
-                        // '*' lets an empty string or a lone "+" pass as a positive integer, and
-                        // "0" passes too; NOT_ZERO handles the zero case.
-                        if (!StringUtils.MatchesExactly(@"^\+?[0-9]*$", fieldText))
+                        // An empty string passes (NOT_EMPTY catches it), and "0" passes too; NOT_ZERO
+                        // handles the zero case.
+                        if (!StringUtils.MatchesExactly(@"^(\+?[0-9]+)?$", fieldText))
                         {
                             errors.Add(STRING_VALIDATION.POSITIVE_INTEGER);
                         }
                         break;
 
                     case STRING_VALIDATION.INTEGER:
-                        if (!StringUtils.MatchesExactly(@"^[\+-]?[0-9]*$", fieldText))
+                        if (!StringUtils.MatchesExactly(@"^([\+-]?[0-9]+)?$", fieldText))
                         {
                             errors.Add(STRING_VALIDATION.INTEGER);
                         }
@@ -540,7 +542,7 @@ namespace Com.SellaTo.Utils
 
                     case STRING_VALIDATION.DECIMAL:
                         // Any number of periods is accepted, for example "1.2.3".
-                        if (!StringUtils.MatchesExactly(@"^[\+-]?[0-9\.]*$", fieldText))
+                        if (!StringUtils.MatchesExactly(@"^([\+-]?[0-9\.]+)?$", fieldText))
                         {
                             errors.Add(STRING_VALIDATION.DECIMAL);
                         }
@@ -739,9 +741,10 @@ namespace Com.SellaTo.Utils
         /// <param name="source"></param>
         public static void RemoveInvalidXmlChars(ref string source)
         {
-            // Only these four control characters are stripped; other control characters are left
-            // in.
-            int[] asciiVals = new int[] { 0x1F, 0x0B, 0x0C, 0x0E };
+            // Strips the control characters that XML does not allow: all below 0x20 but tab, line
+            // feed and carriage return.
+            int[] asciiVals = new int[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x0B, 0x0C, 0x0E, 0x0F,
+                0x10, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x17, 0x18, 0x19, 0x1A, 0x1B, 0x1C, 0x1D, 0x1E, 0x1F };
             foreach (int asciiVal in asciiVals)
             {
                 string invalidXmlChar = new string((char)asciiVal, 1);
@@ -805,6 +808,7 @@ namespace Com.SellaTo.Utils
                 {
                     // No space near enough, so the word is split with an inserted newline.
                     s = s.Insert(index, "\n");
+                    offset = 0;
                 }
                 else
                 {
@@ -814,7 +818,7 @@ namespace Com.SellaTo.Utils
                 }
 
                 // The next break is measured from the new line start, len characters further on.
-                index = index - offset + len;
+                index = index - offset + len + 1;
             }
 
             return s;

@@ -116,6 +116,7 @@ namespace Com.SellaTo.Utils
             {
               myTypeCacheMap.Remove(alias);
             }
+            myTypeNamesMap.Remove(alias);
           }
           myTypeNamesMap.Remove(removedObj.AssemblyQualifiedName);
         }

@@ -201,6 +201,10 @@ namespace Com.SellaTo.Utils
 								}
 							}
 						}
+						if (t != null)
+						{
+							break;
+						}
 					}
 				}
 				else if ((step == 5) && (isArrayOfNamedType != false))

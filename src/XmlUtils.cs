@@ -16,7 +16,7 @@ namespace Com.SellaTo.Utils
 
         public static string ConvertToXmlSchemaDateTime(DateTime dt)
         {
-            return dt.ToString(XML_DATETIME_FORMAT);
+            return dt.ToString(XML_DATETIME_FORMAT, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string GetPath(XmlNode node)
@@ -100,9 +100,15 @@ namespace Com.SellaTo.Utils
             writer.Formatting = Formatting.Indented;
             writer.Indentation = 1;
             writer.IndentChar = '\t';
-            xsd.Write(writer);
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                xsd.Write(writer);
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
 
         public static XmlSchema LoadXmlSchema(string xsdConstruct)
@@ -186,8 +192,12 @@ namespace Com.SellaTo.Utils
         public static void SetChildValue(XmlNode node, string childName, string childVal)
         {
             XmlDocument xd = node.OwnerDocument;
-            XmlNode child = xd.CreateElement(childName);
-            node.AppendChild(child);
+            XmlNode child = GetChild(node, childName);
+            if (child == null)
+            {
+                child = xd.CreateElement(childName);
+                node.AppendChild(child);
+            }
             child.InnerText = childVal;
         }
 
@@ -204,7 +214,7 @@ namespace Com.SellaTo.Utils
             // also supports any additional namespaces
             if (!recursive)
             {
-                foreach (XmlAttribute xa in xd.LastChild.Attributes)
+                foreach (XmlAttribute xa in xd.DocumentElement.Attributes)
                 {
                     if (string.IsNullOrEmpty(xa.Prefix) && xa.LocalName == "xmlns")
                     {

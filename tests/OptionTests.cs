@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Com.SellaTo.Utils.AutoSerializer.Xml;
 using Xunit;
 
@@ -14,6 +15,12 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 	{
 		[AutoSerializeForceHandler(typeof(string))]
 		public string Text { get; set; }
+	}
+
+	public class Tagged
+	{
+		[SimpleEqualsAndHashcode]
+		public List<string> Tags { get; set; }
 	}
 
 	public class OptionTests
@@ -85,6 +92,16 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 			Assert.True(SimpleEqualsAndHashcode.Equals(null, null));
 			Assert.False(SimpleEqualsAndHashcode.Equals(verbose, null));
 			Assert.Throws<Exception>(() => SimpleEqualsAndHashcode.CloneByConstructor(new Animal()));
+		}
+
+		[Fact]
+		public void EqualListsGiveEqualHashCodes()
+		{
+			Tagged first = new Tagged { Tags = new List<string> { "a", "b" } };
+			Tagged second = new Tagged { Tags = new List<string> { "a", "b" } };
+
+			Assert.True(SimpleEqualsAndHashcode.Equals(first, second));
+			Assert.Equal(SimpleEqualsAndHashcode.GetHashCode(first), SimpleEqualsAndHashcode.GetHashCode(second));
 		}
 
 		[Fact]

@@ -26,6 +26,24 @@ namespace Com.SellaTo.Utils.AutoSerializer.Tests
 		}
 
 		[Fact]
+		public void AClassnameWithoutItsAssemblyIsFoundInTheCallingAssembly()
+		{
+			Assert.Equal(typeof(Aliased), TypeUtils.GetTypeFromClassnameAuto(true, new List<string>(), new TypeCache(), typeof(Aliased).FullName));
+		}
+
+		[Fact]
+		public void TheTypeCacheForgetsTheAliasesOfWhatItEvicts()
+		{
+			TypeCache cache = new TypeCache(1);
+			cache.AddToTypeCache(typeof(int), "Number");
+			cache.AddToTypeCache(typeof(string), "Text");
+			cache.AddToTypeCache(typeof(long), "Number");
+
+			Assert.Null(cache.GetTypeFromCache(typeof(int).AssemblyQualifiedName));
+			Assert.Equal(typeof(long), cache.GetTypeFromCache(typeof(long).AssemblyQualifiedName));
+		}
+
+		[Fact]
 		public void ARemappedClassnameReadsAsItsNewClass()
 		{
 			AutoXmlSerializer.RemapClassname("Old.Names.Aliased", typeof(Aliased).FullName + ", " + typeof(Aliased).Assembly.GetName().Name);

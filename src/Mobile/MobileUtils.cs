@@ -121,6 +121,10 @@ namespace Com.SellaTo.Utils.Mobile
 		public static bool HasHardwareKeyboard()
 		{
 			Microsoft.Win32.RegistryKey r = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Shell");
+			if (r == null)
+			{
+				return false;
+			}
 			int hasKeyboard = (int)r.GetValue("HasKeyboard", 0);
 			r.Close();
             return (hasKeyboard != 0);
