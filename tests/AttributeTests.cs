@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using Com.SellaTo.Utils.AutoSerializer.Xml;
