@@ -34,7 +34,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
 				return result;
 			}
 
-			Type valueType = value.GetType();
 			IEnumerator values = ((IEnumerable)value).GetEnumerator();
 			Type keyValueType = null;
 			IAutoXmlSerializerHandler keyValueSerializer = AutoXmlSerializer.GetSerializerHandler(typeof(KeyValuePairSerializerHandler));
@@ -58,7 +57,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
 				return null;
 			}
 
-			Type elementType = type.GetElementType();
 			// create the appropriate instance
 			ConstructorInfo con = type.GetConstructor(Type.EmptyTypes);
 			object result = con.Invoke(null);

@@ -31,7 +31,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
             {
                 return node;
             }
-            Type type = value.GetType();
             
             // get the underlying collection of generic type
             IEnumerator enumerator = ((IEnumerable)value).GetEnumerator();

@@ -31,8 +31,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
         return result;
       }
 
-      Type realType = value.GetType();
-
       foreach (KeyValuePair<string, string> kvp in ((System.Collections.IEnumerable) value))
       {
         XmlNode elemNode = ownerDocument.CreateElement(XmlConvert.EncodeLocalName(kvp.Key));

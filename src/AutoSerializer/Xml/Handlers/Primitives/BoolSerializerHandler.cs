@@ -23,7 +23,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
                 return node;
             }
 
-			Type type = value.GetType();
             SetAttr(node, XML.ATTR.VALUE, this.Serialize(value));
             return node;
         }

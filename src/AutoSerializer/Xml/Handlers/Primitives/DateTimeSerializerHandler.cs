@@ -32,7 +32,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
         return result;
       }
 
-      Type realType = value.GetType();
       AbstractAutoXmlSerializerHandler.SetAttr(result, XML.ATTR.TICKS, Serialize(value));
       return result;
     }

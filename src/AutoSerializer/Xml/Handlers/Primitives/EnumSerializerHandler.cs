@@ -26,8 +26,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives {
 
             if (value == null) {
                 return node;
-            } else {
-                Type valueType = value.GetType();
             }
 
             node.InnerText = value.ToString();

@@ -24,7 +24,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
         return result;
       }
 
-      Type realType = value.GetType();
       result.InnerText = Serialize(value);
       return result;
     }

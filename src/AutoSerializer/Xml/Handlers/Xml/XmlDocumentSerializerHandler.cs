@@ -26,8 +26,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Xml
 				return node;
 			}
 
-			Type valueType = value.GetType();
-
 			node.InnerText = Serialize(value);
 
 			return node;

@@ -16,7 +16,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
             {
                 return node;
             }
-            Type type = value.GetType();
             
             // get the underlying collection of generic type
             IEnumerator enumerator = ((IEnumerable)value).GetEnumerator();
