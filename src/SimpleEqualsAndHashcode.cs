@@ -231,8 +231,7 @@ namespace Com.SellaTo.Utils
             {
                 throw new Exception(string.Format("No cloning constructor found for type: \"{0}\"", type1.FullName));
             }
-            object obj2 = ci.Invoke(new object[] { obj1 });
-            return obj2;
+            return ci.Invoke(new object[] { obj1 });
         }
 
         /// <summary>

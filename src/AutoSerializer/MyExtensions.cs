@@ -10,8 +10,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				int val = int.Parse(str);
-				result = val;
+				result = int.Parse(str);
 				return true;
 			}
 			catch
@@ -25,8 +24,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				uint val = uint.Parse(str);
-				result = val;
+				result = uint.Parse(str);
 				return true;
 			}
 			catch
@@ -40,8 +38,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				short val = short.Parse(str);
-				result = val;
+				result = short.Parse(str);
 				return true;
 			}
 			catch
@@ -55,8 +52,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				ushort val = ushort.Parse(str);
-				result = val;
+				result = ushort.Parse(str);
 				return true;
 			}
 			catch
@@ -70,8 +66,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				long val = long.Parse(str);
-				result = val;
+				result = long.Parse(str);
 				return true;
 			}
 			catch
@@ -85,8 +80,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				ulong val = ulong.Parse(str);
-				result = val;
+				result = ulong.Parse(str);
 				return true;
 			}
 			catch
@@ -100,8 +94,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				byte val = byte.Parse(str);
-				result = val;
+				result = byte.Parse(str);
 				return true;
 			}
 			catch
@@ -115,8 +108,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				sbyte val = sbyte.Parse(str);
-				result = val;
+				result = sbyte.Parse(str);
 				return true;
 			}
 			catch
@@ -133,8 +125,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-                char val = str[0];
-				result = val;
+				result = str[0];
 				return true;
 			}
 			catch
@@ -151,8 +142,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				float val = float.Parse(str);
-				result = val;
+				result = float.Parse(str);
 				return true;
 			}
 			catch
@@ -169,8 +159,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				double val = double.Parse(str);
-				result = val;
+				result = double.Parse(str);
 				return true;
 			}
 			catch
@@ -187,8 +176,7 @@ namespace Com.SellaTo.Utils.AutoSerializer
 		{
 			try
 			{
-				bool val = bool.Parse(str);
-				result = val;
+				result = bool.Parse(str);
 				return true;
 			}
 			catch

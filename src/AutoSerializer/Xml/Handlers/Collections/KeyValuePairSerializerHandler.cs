@@ -88,8 +88,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections
 				}
 			}
 			ConstructorInfo con = type.GetConstructor(new Type[] { typeof(object), typeof(object) });
-			object result = con.Invoke(new object[] { keyVal, objVal });
-			return result;
+			return con.Invoke(new object[] { keyVal, objVal });
 		}
 
 		#endregion

@@ -43,9 +43,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 
       if (elemType == typeof(System.Byte))
       {
-        byte[] bytesVal = (byte[]) value;
-        string base64EncodedVal = Convert.ToBase64String(bytesVal);
-        result.InnerText = base64EncodedVal;
+        result.InnerText = Convert.ToBase64String((byte[]) value);
         return result;
       }
 

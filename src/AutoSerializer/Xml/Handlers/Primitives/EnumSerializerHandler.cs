@@ -75,8 +75,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives {
             }
             
             try {
-                object ret = Enum.Parse(type, s, true);
-                return ret;
+                return Enum.Parse(type, s, true);
             } catch {
                 // Invalid
                 return null;

@@ -28,8 +28,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 				return result;
 			}
 
-			Type valueType = value.GetType();
-			Type underlying = valueType;
+			Type underlying = value.GetType();
 			IAutoXmlSerializerHandler underlyingSerializer =
 				AutoXmlSerializer.GetBestSerializerHandler(underlying);
 			if (underlyingSerializer == null)
@@ -39,8 +38,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 
 			XmlNode underlyingNode = underlyingSerializer.Serialize(ownerDocument, result.Name, property, underlying, value, options);
 			SetAttr(underlyingNode, "className", GetAttrValue(result, "className"));
-			result = underlyingNode;
-			return result;
+			return underlyingNode;
 		}
 
 		public override object Deserialize(Type expectedType, IXmlSourceProvider xmlSource, DeserializationOptions options)
@@ -56,8 +54,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 				AutoXmlSerializer.GetBestSerializerHandler(underlying);
 			object deserialized = underlyingSerializer.Deserialize(underlying, xmlSource, options);
 			ConstructorInfo con = nullableType.GetConstructor(new Type[] { underlying });
-			object result = con.Invoke(new object[] { deserialized });
-			return result;
+			return con.Invoke(new object[] { deserialized });
 		}
 
 		#endregion

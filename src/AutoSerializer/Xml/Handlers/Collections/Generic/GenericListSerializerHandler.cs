@@ -149,7 +149,6 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
           object item = popMethod.Invoke(result, null);
           addMethod.Invoke(newStack, new object[] { item });
         }
-        result = null;
         result = newStack;
       }
 
