@@ -226,7 +226,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			}
 			if (value == null)
 			{
-				SetAttr(node, "isNull", bool.TrueString);
+				SetAttr(node, XML.ATTR.IS_NULL, bool.TrueString);
 				return;
 			}
 			Type valueType = value.GetType();
@@ -267,10 +267,10 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			string assemblyName = valueType.Assembly.GetName().Name;
 			if (assemblyName == "mscorlib" || assemblyName == "System.Drawing")
 			{
-				SetAttr(node, "className", valueType.FullName);
+				SetAttr(node, XML.ATTR.CLASSNAME, valueType.FullName);
 				return;
 			}
-			SetAttr(node, "className", valueType.AssemblyQualifiedName);
+			SetAttr(node, XML.ATTR.CLASSNAME, valueType.AssemblyQualifiedName);
 		}
 
 		/// <summary>
@@ -283,7 +283,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 			{
 				throw new ArgumentNullException("node");
 			}
-			SetAttr(node, "handler", this.GetType().AssemblyQualifiedName);
+			SetAttr(node, XML.ATTR.HANDLER, this.GetType().AssemblyQualifiedName);
 		}
 
 		#region Helpers

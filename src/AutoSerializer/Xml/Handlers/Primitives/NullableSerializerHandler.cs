@@ -37,7 +37,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Primitives
 			}
 
 			XmlNode underlyingNode = underlyingSerializer.Serialize(ownerDocument, result.Name, property, underlying, value, options);
-			SetAttr(underlyingNode, "className", GetAttrValue(result, "className"));
+			SetAttr(underlyingNode, XML.ATTR.CLASSNAME, GetAttrValue(result, XML.ATTR.CLASSNAME));
 			return underlyingNode;
 		}
 

@@ -49,7 +49,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
           nElemType = itemType;
           nElemHandler = AutoXmlSerializer.GetBestSerializerHandler(nElemType);
         }
-        XmlNode itemNode = nElemHandler.Serialize(ownerDocument, "Item", null, elemType, item, options);
+        XmlNode itemNode = nElemHandler.Serialize(ownerDocument, XML.ITEM, null, elemType, item, options);
         result.AppendChild(itemNode);
       }
       return result;
