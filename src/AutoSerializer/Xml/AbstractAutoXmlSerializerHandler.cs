@@ -243,7 +243,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml
 				}
 			}
 			// Set the serializer full name if the appropriate serialization Mode requires it.
-			if (options.Mode != SerializationMode.None && options.Mode == SerializationMode.Verbose)
+			if (options.Mode == SerializationMode.Verbose)
 			{
 				SetMetadataHandler(node);
 			}
