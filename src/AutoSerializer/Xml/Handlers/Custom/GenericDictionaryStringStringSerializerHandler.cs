@@ -49,8 +49,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Custom
         return null;
       }
 
-      ConstructorInfo i = realType.GetConstructor(new Type[] { });
-      object result = i.Invoke(null);
+      ConstructorInfo ctor = realType.GetConstructor(new Type[] { });
+      object result = ctor.Invoke(null);
 
       MethodInfo addMethod = realType.GetMethod("Add");
       foreach (IXmlSourceProvider elemChild in xmlSource.GetChildren())

@@ -106,21 +106,21 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
                     throw new AutoSerializerException(string.Format("Unexpected element \"{0}\"", xml.ElementName));
                 }
 
-                bool keyK = (XML.KEY == xml.ElementName);
-                Type t = (keyK ? kt : vt);
+                bool isKey = (XML.KEY == xml.ElementName);
+                Type t = (isKey ? kt : vt);
                 Type actual = t;
-                IAutoXmlSerializerHandler h = (keyK ? kh : vh);
+                IAutoXmlSerializerHandler h = (isKey ? kh : vh);
                 IAutoXmlSerializerHandler actualHandler = h;
-                Type handlerType = GetTypeFromClassname(xml);
+                Type elementType = GetTypeFromClassname(xml);
 
                 // Only on interfaces and explicit conversions using the "type" attribute...
-                if (!t.IsSealed && handlerType != null && !handlerType.Equals(t))
+                if (!t.IsSealed && elementType != null && !elementType.Equals(t))
                 {
-                    actual = handlerType;
-                    actualHandler = AutoXmlSerializer.GetBestSerializerHandler(xml, h, handlerType);
+                    actual = elementType;
+                    actualHandler = AutoXmlSerializer.GetBestSerializerHandler(xml, h, elementType);
                 }
 
-                if (keyK)
+                if (isKey)
                 {
                     key = actualHandler.Deserialize(actual, xml, options);
                 }

@@ -63,8 +63,8 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
         return null;
       }
 
-      ConstructorInfo i = realType.GetConstructor(new Type[] { });
-      object result = i.Invoke(null);
+      ConstructorInfo ctor = realType.GetConstructor(new Type[] { });
+      object result = ctor.Invoke(null);
       MethodInfo addMethod = null;
       Type realTypeGenDef = realType.GetGenericTypeDefinition();
       if (realTypeGenDef == typeof(List<>))
@@ -143,7 +143,7 @@ namespace Com.SellaTo.Utils.AutoSerializer.Xml.Handlers.Collections.Generic
         //Pretty weird, but since everything's in the wrong order, so we need to re-add everything in the opposite order
         MethodInfo popMethod = realType.GetMethod("Pop");
         PropertyInfo countProperty = realType.GetProperty("Count");
-        object newStack = i.Invoke(null);
+        object newStack = ctor.Invoke(null);
         while ((int) countProperty.GetValue(result, null) > 0)
         {
           object item = popMethod.Invoke(result, null);
